@@ -289,7 +289,7 @@ namespace RobotOM
 
         public void AddText(string text)
         {
-            foreach (string part in text.Split(new[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string part in text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] range = part.Split(new[] { "to" }, StringSplitOptions.None);
                 for (int n = int.Parse(range[0]); n <= int.Parse(range[range.Length - 1]); n++) AddOne(n);
