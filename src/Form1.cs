@@ -11,6 +11,9 @@ namespace Mergingbars
 {
     public partial class Form1 : Form
     {
+        // Read from checkBox1 on the UI thread when Merge starts, for the worker.
+        private bool deleteMidnode;
+
         public Form1()
         {
             InitializeComponent();
@@ -530,7 +533,7 @@ namespace Mergingbars
                 B1.End.SetLabel(IRobotLabelType.I_LT_BAREND_BRACKET, brack2);
                 RobotClass.Robot.Project.ViewMngr.Refresh();
                 System.Windows.Forms.Application.DoEvents();
-                if (checkBox1.Checked && run)
+                if (deleteMidnode && run)
                 {
                     // The freed midnode is deleted only when no bar, support, rigid link or nodal
                     // force still uses it.
@@ -544,6 +547,9 @@ namespace Mergingbars
             {
                 // On failure, RS is reduced to the bar the caller keeps working with. After the
                 // Typ 4 swap, that bar sits in B2.
+                // A bar turned around for the checks is turned back.
+                if (Typ == 2) B2.ChangeOrientation();
+                if (Typ == 3) B1.ChangeOrientation();
                 if (Typ == 4) { RS.FromText(B2.Number.ToString()); }
                 else { RS.FromText(B1.Number.ToString()); }
             }
@@ -562,7 +568,8 @@ namespace Mergingbars
             {
                 if (!backgroundWorker1.IsBusy)
                 {
-                    backgroundWorker1.RunWorkerAsync();
+                    deleteMidnode = checkBox1.Checked;
+                    backgroundWorker1.RunWorkerAsync(textBox1.Text);
                     this.button2.Text = "Cancel";
                 }
             }
@@ -597,8 +604,8 @@ namespace Mergingbars
             RobotSelection RS = RobotClass.Robot.Project.Structure.Selections.Create(IRobotObjectType.I_OT_BAR);
             RobotSelection RS1 = RobotClass.Robot.Project.Structure.Selections.Create(IRobotObjectType.I_OT_BAR); ;
             RobotSelection RS2 = RobotClass.Robot.Project.Structure.Selections.Create(IRobotObjectType.I_OT_BAR); ;
-            RS.FromText(textBox1.Text);
-            string temp = this.textBox1.Text;
+            RS.FromText((string)e.Argument);
+            string temp = (string)e.Argument;
             if (RS.Count == 0) return;
             RobotBarCollection RBC;
             RobotBar BarAdd;
@@ -722,6 +729,7 @@ namespace Mergingbars
             {
                 this.progressBar1.Visible = false;
                 this.label2.Text = "Error: " + e.Error.Message;
+                this.button2.Text = "Merge";
             }
             else
             {

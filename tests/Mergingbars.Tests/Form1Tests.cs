@@ -79,8 +79,7 @@ namespace Mergingbars.Tests
 
             BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             worker.CancelAsync();
-            Field<TextBox>("textBox1").Text = "1to3";
-            DoWorkEventArgs work = new DoWorkEventArgs(null);
+            DoWorkEventArgs work = new DoWorkEventArgs("1to3");
             Call("backgroundWorker1_DoWork", worker, work);
             Assert.True(work.Cancel);
             Assert.Equal("1to3", Existing(RobotClass.Robot.Project.Structure, IRobotObjectType.I_OT_BAR));
@@ -92,15 +91,19 @@ namespace Mergingbars.Tests
         }
 
         [Theory]
-        [InlineData("", "; I_LT_BAR_SECTION=IPE 200", "; I_LT_BAR_SECTION=IPE 300")]
-        [InlineData("", "; End.I_LT_BAR_RELEASE=Pinned", "")]
-        [InlineData("; I_LT_NODE_COMPATIBILITY=Hinge", "", "")]
-        public void ACheckThatFailsKeepsBothBars(string node2, string labels1, string labels2)
+        [InlineData("", "1; 2; 0; 0; I_LT_BAR_SECTION=IPE 200", "2; 3; 0; 0; I_LT_BAR_SECTION=IPE 300")]
+        [InlineData("", "1; 2; 0; 0; End.I_LT_BAR_RELEASE=Pinned", "2; 3; 0; 0")]
+        [InlineData("; I_LT_NODE_COMPATIBILITY=Hinge", "1; 2; 0; 0", "2; 3; 0; 0")]
+        [InlineData("", "1; 2; 0; 0; I_LT_BAR_SECTION=IPE 200", "3; 2; 0; 0")]
+        [InlineData("", "2; 1; 0; 0; I_LT_BAR_SECTION=IPE 200", "2; 3; 0; 0")]
+        public void ACheckThatFailsKeepsBothBarsAsTheyWere(string node2, string bar1, string bar2)
         {
-            Open(TwoBars(node2, "1; 2; 0; 0" + labels1, "2; 3; 0; 0" + labels2));
+            Open(TwoBars(node2, bar1, bar2));
             Merge("1to2");
-            Assert.Equal("1to2", Existing(RobotClass.Robot.Project.Structure, IRobotObjectType.I_OT_BAR));
-            Assert.Equal("1to3", Existing(RobotClass.Robot.Project.Structure, IRobotObjectType.I_OT_NODE));
+            IRobotStructure structure = RobotClass.Robot.Project.Structure;
+            Assert.Equal("1to2", Existing(structure, IRobotObjectType.I_OT_BAR));
+            Assert.Equal("1to3", Existing(structure, IRobotObjectType.I_OT_NODE));
+            Assert.Equal(new[] { bar1, bar2 }.Select(b => b.Substring(0, 4)), new[] { Bar(structure, 1), Bar(structure, 2) }.Select(b => b.StartNode + "; " + b.EndNode));
         }
 
         [Theory]
@@ -143,10 +146,10 @@ namespace Mergingbars.Tests
 
         private void Merge(string bars, bool deleteMidnode = true)
         {
-            Field<TextBox>("textBox1").Text = bars;
-            Field<CheckBox>("checkBox1").Checked = deleteMidnode;
+            // What button2_Click hands the worker.
+            typeof(Form1).GetField("deleteMidnode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, deleteMidnode);
             BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
-            Call("backgroundWorker1_DoWork", worker, new DoWorkEventArgs(null));
+            Call("backgroundWorker1_DoWork", worker, new DoWorkEventArgs(bars));
         }
 
         private static string Existing(IRobotStructure structure, IRobotObjectType type)
