@@ -502,7 +502,7 @@ namespace Mergingbars
                     }
             }
 
-            int secondBar = 0;
+            int midNode = 0;
             bool run = true;
             if (!LabelCheck(B1, B2, IRobotLabelType.I_LT_BAR_SECTION)) run = false;
             if (!LabelCheck(B1, B2, IRobotLabelType.I_LT_BAR_MATERIAL)) run = false;
@@ -524,7 +524,7 @@ namespace Mergingbars
                 // Loads move first, then the geometry is extended, then B2 is deleted. The midnode
                 // number is saved before EndNode is overwritten.
                 ChangeLoads(B1, B2);
-                secondBar = B1.EndNode;
+                midNode = B1.EndNode;
                 B1.EndNode = B2.EndNode;
                 RobotClass.Robot.Project.Structure.Bars.Delete(B2.Number);
                 // The far-end brackets are re-set on the extended bar, since B1's end now lies at
@@ -537,9 +537,9 @@ namespace Mergingbars
                 {
                     // The freed midnode is deleted only when no bar, support, rigid link or nodal
                     // force still uses it.
-                    if (!BarsLinked(secondBar) && !SupportExist(secondBar) && !RigidLinkExist(secondBar) && !LoadExist(secondBar ) )
+                    if (!BarsLinked(midNode) && !SupportExist(midNode) && !RigidLinkExist(midNode) && !LoadExist(midNode ) )
                             {
-                                RobotClass.Robot.Project.Structure.Nodes.Delete(secondBar);
+                                RobotClass.Robot.Project.Structure.Nodes.Delete(midNode);
                             }
                 }
             }
@@ -605,7 +605,7 @@ namespace Mergingbars
             RobotSelection RS1 = RobotClass.Robot.Project.Structure.Selections.Create(IRobotObjectType.I_OT_BAR); ;
             RobotSelection RS2 = RobotClass.Robot.Project.Structure.Selections.Create(IRobotObjectType.I_OT_BAR); ;
             RS.FromText((string)e.Argument);
-            string temp = (string)e.Argument;
+            string remainingBars = (string)e.Argument;
             if (RS.Count == 0) return;
             RobotBarCollection RBC;
             RobotBar BarAdd;
@@ -632,7 +632,7 @@ namespace Mergingbars
                 do
                 {
                     GetConnected(node, RS1);
-                    RS2.FromText(temp);
+                    RS2.FromText(remainingBars);
                     // Keeps only the selected bars that touch this node. A count of 1 means BarAdd
                     // alone is there.
                     RS2.And(RS1);
@@ -710,8 +710,8 @@ namespace Mergingbars
                 }
                 while (true);
                 // Rebuilds RS from its own text before the count test.
-                temp = RS.ToText();
-                RS.FromText(temp);
+                remainingBars = RS.ToText();
+                RS.FromText(remainingBars);
             }
             while (RS.Count > 1);
 
