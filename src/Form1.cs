@@ -246,8 +246,7 @@ namespace Mergingbars
             LR1.SetValue(13, 1);
             // The new record is marked with value 13 = 1, which Pos treats as relative
             // coordinates. So the position becomes a fraction of the merged length.
-            double Rel = Pos(Bar1, Bar2, LR.GetValue(13), LR.GetValue(6), StartL);
-            LR1.SetValue(6, Rel);
+            LR1.SetValue(6, Pos(Bar1, Bar2, LR.GetValue(13), LR.GetValue(6), StartL));
 
             // StartL is non-zero only for the second bar. Its copy is attached to Bar2, which at
             // that call is the surviving first bar. Either way the new record is attached to the
@@ -298,10 +297,8 @@ namespace Mergingbars
             LR1.SetValue(11, LR.GetValue(11));
             LR1.SetValue(12, LR.GetValue(12));
             LR1.SetValue(13, 1);
-            double V5 = StartL / (Bar1.Length + Bar2.Length);
-            LR1.SetValue(7, V5);
-            double V4 = (Bar1.Length + StartL) / (Bar1.Length + Bar2.Length);
-            LR1.SetValue(6, V4);
+            LR1.SetValue(7, StartL / (Bar1.Length + Bar2.Length));
+            LR1.SetValue(6, (Bar1.Length + StartL) / (Bar1.Length + Bar2.Length));
 
             if (StartL != 0) 
             {
@@ -336,9 +333,7 @@ namespace Mergingbars
                 double V2;
                 double V3;
                 LR.GetPoint(i, out X, out V1, out V2, out V3);
-                double V5 = Pos(Bar1, Bar2, LR.GetValue(13), V3, StartL);
-
-                LR1.SetPoint(i, X, V1, V2, V5);
+                LR1.SetPoint(i, X, V1, V2, Pos(Bar1, Bar2, LR.GetValue(13), V3, StartL));
             }
 
 
@@ -602,8 +597,8 @@ namespace Mergingbars
             System.ComponentModel.BackgroundWorker worker = sender as System.ComponentModel.BackgroundWorker;
             RobotClass.Robot.Interactive = 0;
             RobotSelection RS = RobotClass.Robot.Project.Structure.Selections.Create(IRobotObjectType.I_OT_BAR);
-            RobotSelection RS1 = RobotClass.Robot.Project.Structure.Selections.Create(IRobotObjectType.I_OT_BAR); ;
-            RobotSelection RS2 = RobotClass.Robot.Project.Structure.Selections.Create(IRobotObjectType.I_OT_BAR); ;
+            RobotSelection RS1 = RobotClass.Robot.Project.Structure.Selections.Create(IRobotObjectType.I_OT_BAR);
+            RobotSelection RS2 = RobotClass.Robot.Project.Structure.Selections.Create(IRobotObjectType.I_OT_BAR);
             RS.FromText((string)e.Argument);
             string remainingBars = (string)e.Argument;
             if (RS.Count == 0) return;
